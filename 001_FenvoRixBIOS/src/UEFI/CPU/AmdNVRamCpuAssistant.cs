@@ -248,7 +248,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
                 pVariableBuffer = Marshal.AllocHGlobal(bufferLength);
                 // Zero-fills the buffer first so a short read leaves defined bytes.
                 Marshal.StructureToPtr(cleanEc, pVariableBuffer, true);
-                returnSize = Kernel32.GetFirmwareEnvironmentVariableEx(varName, varGuidString, pVariableBuffer, (uint)bufferLength, out pdwAttributes);
+                returnSize = (uint)Kernel32.GetFirmwareEnvironmentVariableEx(varName, varGuidString, pVariableBuffer, (uint)bufferLength, out pdwAttributes);
                 // A zero return means failure or empty data; the last error tells which.
                 if (returnSize == 0)
                 {
@@ -311,7 +311,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
                 buffer = Marshal.AllocHGlobal(newValueSize);
 
                 // Use the dll GetFirmwareEnvironmentVariableEx first to try to get the current value.
-                uint readSize = Kernel32.GetFirmwareEnvironmentVariableEx(varName, varGuid, buffer, (uint)newValueSize, out attributes);
+                uint readSize = (uint)Kernel32.GetFirmwareEnvironmentVariableEx(varName, varGuid, buffer, (uint)newValueSize, out attributes);
                 if (readSize == 0)
                 {
                     errorCode = (uint)Marshal.GetLastPInvokeError();
