@@ -3,7 +3,7 @@ using FenvoRix.Utilities;
 using FenvoRix.Utilities.Hardware;
 using BraveTec.Models;
 using BraveTec.Utilities;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System;
 using System.Diagnostics;
 using System.Windows;
@@ -78,10 +78,10 @@ namespace BraveTec
             ReadTurboModeFromBios(out AmdX3DTurbo2Modes pCurrentTurbo2Mode);
             // Only these four modes mark the app start in BRAM. Anything else goes to the else
             // branch, including the 0xff value left by a failed read.
-            if (pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Shutdown ||
-                pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Efficiency ||
-                pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Performance ||
-                pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Heavyworkload)
+            if (pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Disabled ||
+                pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Standard ||
+                pCurrentTurbo2Mode == AmdX3DTurbo2Modes.MaxPerformance ||
+                pCurrentTurbo2Mode == AmdX3DTurbo2Modes.ExtremePerformance)
             {
                 InitAmdBramHelper();
                 ControlW32TimeService(true);
@@ -91,8 +91,8 @@ namespace BraveTec
             else
             {
                 LogHelper.Error($"Unsupported or unknown BIOS mode: {pCurrentTurbo2Mode}. Application will not initialize BRAM helper.");
-                ControlTimeSyncService(AmdX3DTurbo2Modes.Shutdown);
-                ControlMonitorService(AmdX3DTurbo2Modes.Shutdown);
+                ControlTimeSyncService(AmdX3DTurbo2Modes.Disabled);
+                ControlMonitorService(AmdX3DTurbo2Modes.Disabled);
                 // If the user declines, or only the Settings fallback opens, startup continues to
                 // the tray icon without a BRAM helper. OnExit then just logs a warning.
                 if (AppSettingsHelper.GetUCWDoNotShow() == 0
@@ -107,9 +107,10 @@ namespace BraveTec
 
             // create the NotifyIcon
             LogHelper.Information($"create the NotifyIcon");
-            // Fetching the App.xaml resource creates the TaskbarIcon, which is what makes the tray
-            // icon appear.
+            // Fetching the App.xaml resource creates the TaskbarIcon; a TaskbarIcon taken from
+            // resources shows its tray icon only once it is force-created.
             m_notifyIcon = (TaskbarIcon)FindResource("NotifyIcon");
+            m_notifyIcon.ForceCreate();
         }
 
         protected override void OnExit(ExitEventArgs e)

@@ -34,9 +34,9 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
         TrayTooltip = $"OnFly X3D v{version}";
         LogHelper.Information($"BraveTec started, version: {version}");
 
-        // Stays Error when the CPU isn't AMD or the read fails, which turns the mode menu off
+        // Stays NotSupported when the CPU isn't AMD or the read fails, which turns the mode menu off
         // through IsModeMenuEnabled.
-        AmdX3DTurbo2Modes mode = AmdX3DTurbo2Modes.Error;
+        AmdX3DTurbo2Modes mode = AmdX3DTurbo2Modes.NotSupported;
         if (CheckAmdCpu()) {
             LogHelper.Information("AMD CPU detected, initializing BIOS settings...");
             InitializeAmdNVRamCpuAssistant();
@@ -66,12 +66,12 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
         };
 
         SetMaxPerformanceModeCommand = new DelegateCommand {
-            CommandAction = () => UserSelectedMode = AmdX3DTurbo2Modes.PerfMax,
+            CommandAction = () => UserSelectedMode = AmdX3DTurbo2Modes.MaxPerformance,
             CanExecuteFunc = () => IsModeSelectionEnabled
         };
 
         SetExtremeGamingModeCommand = new DelegateCommand {
-            CommandAction = () => UserSelectedMode = AmdX3DTurbo2Modes.OcMax,
+            CommandAction = () => UserSelectedMode = AmdX3DTurbo2Modes.ExtremePerformance,
             CanExecuteFunc = () => IsModeSelectionEnabled
         };
     }
@@ -125,8 +125,8 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
         get => BiosMode switch {
             AmdX3DTurbo2Modes.Disabled => Resource.ModeMenuHeader_Disabled,
             AmdX3DTurbo2Modes.Standard => Resource.ModeMenuHeader_Standard,
-            AmdX3DTurbo2Modes.PerfMax => Resource.ModeMenuHeader_MaxPerformance,
-            AmdX3DTurbo2Modes.OcMax => Resource.ModeMenuHeader_ExtremeGaming,
+            AmdX3DTurbo2Modes.MaxPerformance => Resource.ModeMenuHeader_MaxPerformance,
+            AmdX3DTurbo2Modes.ExtremePerformance => Resource.ModeMenuHeader_ExtremeGaming,
             AmdX3DTurbo2Modes.NotSet => Resource.ModeMenuHeader_Select,
             _ => Resource.ModeMenuHeader_Default,
         };
@@ -134,14 +134,14 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
 
     /// <summary>
     /// A new Image is built on every read. Only the four real modes get the check mark; NotSet and
-    /// Error show none.
+    /// NotSupported show none.
     /// </summary>
     public object? ModeMenuHeaderIcon {
         get 
             => BiosMode switch {
                 AmdX3DTurbo2Modes.Standard or
-                AmdX3DTurbo2Modes.PerfMax or
-                AmdX3DTurbo2Modes.OcMax or
+                AmdX3DTurbo2Modes.MaxPerformance or
+                AmdX3DTurbo2Modes.ExtremePerformance or
                 AmdX3DTurbo2Modes.Disabled => new Image {
                     Source = new BitmapImage(new Uri("pack://application:,,,/BraveTec;component/Assets/ICO_CheckMark.png")),
                     Width = 18,
@@ -152,7 +152,7 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
     }
 
     public bool IsModeMenuEnabled {
-        get => BiosMode != AmdX3DTurbo2Modes.Error;
+        get => BiosMode != AmdX3DTurbo2Modes.NotSupported;
     }
 
     public bool IsModeSelectionEnabled {
@@ -229,19 +229,19 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
     }
 
     public bool IsMaxPerformanceMode {
-        get => UserSelectedMode == AmdX3DTurbo2Modes.PerfMax;
+        get => UserSelectedMode == AmdX3DTurbo2Modes.MaxPerformance;
         set {
             if (value) {
-                UserSelectedMode = AmdX3DTurbo2Modes.PerfMax;
+                UserSelectedMode = AmdX3DTurbo2Modes.MaxPerformance;
             }
         }
     }
 
     public bool IsExtremeGamingMode {
-        get => UserSelectedMode == AmdX3DTurbo2Modes.OcMax;
+        get => UserSelectedMode == AmdX3DTurbo2Modes.ExtremePerformance;
         set {
             if (value) {
-                UserSelectedMode = AmdX3DTurbo2Modes.OcMax;
+                UserSelectedMode = AmdX3DTurbo2Modes.ExtremePerformance;
             }
         }
     }
@@ -272,7 +272,7 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
 
     public string MaxPerformanceModeText => Resource.ModeMenuHeader_MaxPerformance;
 
-    public string MaxPerformanceModeDescription => Resource.ModeMenuHeader_Standard_Description;
+    public string MaxPerformanceModeDescription => Resource.ModeMenuHeader_MaxPerformance_Description;
 
     public string ExtremeGamingModeText => Resource.ModeMenuHeader_ExtremeGaming;
 
@@ -296,19 +296,19 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
     }
 
     /// <summary>
-    /// Gives Error when the helper is missing or any nonzero code comes back, so callers never see
+    /// Gives NotSupported when the helper is missing or any nonzero code comes back, so callers never see
     /// a partly read mode.
     /// </summary>
     private void ReadTurboModeFromBios(out AmdX3DTurbo2Modes pCurrentTurbo2Mode) {
         uint result = 0u;
-        pCurrentTurbo2Mode = AmdX3DTurbo2Modes.Error;
+        pCurrentTurbo2Mode = AmdX3DTurbo2Modes.NotSupported;
         if (m_amdNvRamCpuHelper == null) {
             return;
         }
         result = m_amdNvRamCpuHelper.ReadMode(out pCurrentTurbo2Mode);
         if (result != 0u) {
             LogHelper.Error($"Failed to read Turbo Mode from NVRAM, error code: {result}");
-            pCurrentTurbo2Mode = AmdX3DTurbo2Modes.Error;
+            pCurrentTurbo2Mode = AmdX3DTurbo2Modes.NotSupported;
             return;
         }
         LogHelper.Information($"Current Turbo Mode: {pCurrentTurbo2Mode}");

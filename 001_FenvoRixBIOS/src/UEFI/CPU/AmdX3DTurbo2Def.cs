@@ -13,8 +13,8 @@ namespace FenvoRix.BIOS.UEFI.CPU
     }
 
     /// <summary>
-    /// Values 0 to 3 equal the raw firmware bytes; NotSet is read-only and NotSupported is
-    /// internal.
+    /// Values 0 to 3 equal the raw firmware bytes; AI has no raw value; NotSet is read-only and
+    /// NotSupported is internal.
     /// </summary>
     public enum AmdX3DTurbo2Modes
     {
@@ -22,6 +22,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
         Standard,           // 设置为1
         MaxPerformance,     // 设置为2
         ExtremePerformance, // 设置为3
+        AI,                 // no raw value maps to it
         NotSet = 0x0F,      // 设置为F但只能读取
         NotSupported = 0xFF // 设置NotSupported但只供程序内部读取
     };
