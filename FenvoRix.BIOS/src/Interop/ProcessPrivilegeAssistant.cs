@@ -63,8 +63,6 @@ namespace FenvoRix.BIOS.Interop
         {
             bool retVal = false;
             IntPtr hToken = IntPtr.Zero;
-            const uint TokenAdjustPri = 0x0020;    // TOKEN_ADJUST_PRIVILEGES
-            const uint TokenQuery = 0x0008;        // TOKEN_QUERY
 
             try
             {
@@ -73,7 +71,7 @@ namespace FenvoRix.BIOS.Interop
                 tkpr.Luid = 0;
                 tkpr.Attr = bEnable ? SE_PRIVILEGE_ENABLED : 0;
 
-                retVal = OpenProcessToken(GetCurrentProcess(), (int)(TokenAdjustPri | TokenQuery), ref hToken);
+                retVal = OpenProcessToken(GetCurrentProcess(), TOKEN_ADJUST_PRIVILEGES | TOKEN_QUERY, ref hToken);
                 if (!retVal)
                 {
                     return retVal;

@@ -17,9 +17,8 @@ namespace FenvoRix.BIOS.UEFI
         /// </summary>
         protected bool EnablePrivilege()
         {
-            string privilegeName = "SeSystemEnvironmentPrivilege";
             ProcessPrivilegeAssistant assistant = new();
-            return assistant.Enable(privilegeName, true);
+            return assistant.Enable(ProcessPrivilegeAssistant.TXT_SE_SYSTEM_ENVIRONMENT_NAME, true);
         }
     }
 }

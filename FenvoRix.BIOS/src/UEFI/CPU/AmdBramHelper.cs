@@ -14,7 +14,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
         private const string DllNameYccDrv = "YccDrvv3.dll";
 
         private const byte IT8790_CPUOC_BOOTCHK = 0x5F;
-        private const UInt16 ITE8790_BARAM_BANK0_ADDRESS = 0xA68;   // BRAM的起始地址
+        private const UInt16 ITE8790_BRAM_BANK0_ADDRESS = 0xA68;    // BRAM的起始地址
         private const byte APP_START_VALUE = 0x22;                  // 标记应用启动的值
         private const byte APP_CLOSE_VALUE = 0x55;                  // 标记应用关闭的值
 
@@ -53,14 +53,14 @@ namespace FenvoRix.BIOS.UEFI.CPU
             {
                 LogHelper.Information("Initializing BRAM with DLL: IxreLia.dll");
 
-                UInt32 initializErrorCode = BRAMInit();
-                LogHelper.Information($"BRAMInit returned: {initializErrorCode}");
+                UInt32 initializeErrorCode = BRAMInit();
+                LogHelper.Information($"BRAMInit returned: {initializeErrorCode}");
 
-                IsSupported = (initializErrorCode == 0);
+                IsSupported = (initializeErrorCode == 0);
 
                 if (!IsSupported)
                 {
-                    LogHelper.Error($"BRAM initialization failed with error code: {initializErrorCode}");
+                    LogHelper.Error($"BRAM initialization failed with error code: {initializeErrorCode}");
                 }
             }
             catch (Exception ex)

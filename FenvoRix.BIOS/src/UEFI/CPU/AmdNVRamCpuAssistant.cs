@@ -21,7 +21,6 @@ namespace FenvoRix.BIOS.UEFI.CPU
         {
             UInt32 errorCode = 0;
 
-            AmdX3DTurbo2Data t = new();
             if (Table == null)
             {
                 Table = new();
@@ -44,8 +43,8 @@ namespace FenvoRix.BIOS.UEFI.CPU
         }
 
         /// <summary>
-        /// Returns 1 if the table is empty, access denied if the first probe failed, otherwise the
-        /// read error or 0.
+        /// Returns ERROR_INVALID_FUNCTION if the table is empty, access denied if the first probe
+        /// failed, otherwise the read error or 0.
         /// </summary>
         public UInt32 ReadMode(out AmdX3DTurbo2Modes biosMode)
         {
@@ -57,7 +56,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
             if (Table.Count == 0)
             {
                 // Not initialized
-                errorCode = 0x01;
+                errorCode = (uint)Win32Error.ERROR_INVALID_FUNCTION;
                 return errorCode;
             }
 
@@ -91,7 +90,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
             if (Table.Count == 0)
             {
                 // Not initialized
-                errorCode = 0x01;
+                errorCode = (uint)Win32Error.ERROR_INVALID_FUNCTION;
                 return errorCode;
             }
 
@@ -212,8 +211,8 @@ namespace FenvoRix.BIOS.UEFI.CPU
             return v;
         }
         /// <summary>
-        /// Leaves pCurrentValue holding the not-set byte on any failure. Returns 0x57 for a null
-        /// entry, otherwise the Win32 error of the firmware read.
+        /// Leaves pCurrentValue holding the not-set byte on any failure. Returns
+        /// ERROR_INVALID_PARAMETER for a null entry, otherwise the Win32 error of the firmware read.
         /// </summary>
         private uint ReadVariable(NVRamVariableInfo nvRamVariable, out AmdX3DTurbo2Data pCurrentValue)
         {
@@ -230,7 +229,7 @@ namespace FenvoRix.BIOS.UEFI.CPU
             if (nvRamVariable == null)
             {
                 // 无效的参数
-                errorCode = 0x57;
+                errorCode = (uint)Win32Error.ERROR_INVALID_PARAMETER;
                 return errorCode;
             }
 
@@ -242,12 +241,12 @@ namespace FenvoRix.BIOS.UEFI.CPU
 
             try
             {
-                var cleanEc = new AmdX3DTurbo2Data();
+                var cleanValue = new AmdX3DTurbo2Data();
 
                 bufferLength = (int)returnSize;
                 pVariableBuffer = Marshal.AllocHGlobal(bufferLength);
                 // Zero-fills the buffer first so a short read leaves defined bytes.
-                Marshal.StructureToPtr(cleanEc, pVariableBuffer, true);
+                Marshal.StructureToPtr(cleanValue, pVariableBuffer, true);
                 returnSize = (uint)Kernel32.GetFirmwareEnvironmentVariableEx(varName, varGuidString, pVariableBuffer, (uint)bufferLength, out pdwAttributes);
                 // A zero return means failure or empty data; the last error tells which.
                 if (returnSize == 0)
@@ -292,13 +291,13 @@ namespace FenvoRix.BIOS.UEFI.CPU
             if (nvRamVariable == null)
             {
                 // 无效的参数
-                return 87;
+                return (uint)Win32Error.ERROR_INVALID_PARAMETER;
             }
 
             string varName = nvRamVariable.Name;
             string varGuid = System.Guid.Parse(nvRamVariable.ID).ToString("B");
 
-            Kernel32.VARIABLE_ATTRIBUTE attributes = (Kernel32.VARIABLE_ATTRIBUTE)(Kernel32.VARIABLE_ATTRIBUTE.VARIABLE_ATTRIBUTE_NON_VOLATILE | Kernel32.VARIABLE_ATTRIBUTE.VARIABLE_ATTRIBUTE_BOOTSERVICE_ACCESS | Kernel32.VARIABLE_ATTRIBUTE.VARIABLE_ATTRIBUTE_RUNTIME_ACCESS);
+            Kernel32.VARIABLE_ATTRIBUTE attributes = Kernel32.VARIABLE_ATTRIBUTE.VARIABLE_ATTRIBUTE_NON_VOLATILE | Kernel32.VARIABLE_ATTRIBUTE.VARIABLE_ATTRIBUTE_BOOTSERVICE_ACCESS | Kernel32.VARIABLE_ATTRIBUTE.VARIABLE_ATTRIBUTE_RUNTIME_ACCESS;
             int newValueSize;
 
             IntPtr buffer = IntPtr.Zero;
