@@ -77,7 +77,7 @@ namespace BraveTec
             // 读取Turbo Mode
             ReadTurboModeFromBios(out AmdX3DTurbo2Modes pCurrentTurbo2Mode);
             // Only these four modes mark the app start in BRAM. Anything else goes to the else
-            // branch, including the 0xff value left by a failed read.
+            // branch, including the NotSupported value left by a failed read.
             if (pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Disabled ||
                 pCurrentTurbo2Mode == AmdX3DTurbo2Modes.Standard ||
                 pCurrentTurbo2Mode == AmdX3DTurbo2Modes.MaxPerformance ||
@@ -160,9 +160,9 @@ namespace BraveTec
         private void ReadTurboModeFromBios(out AmdX3DTurbo2Modes pCurrentTurbo2Mode)
         {
             uint dwRead = 0;
-            // 0xff is the unread value. OnStartup treats every value outside the four accepted
-            // modes as unsupported.
-            pCurrentTurbo2Mode = (AmdX3DTurbo2Modes)0xff;
+            // NotSupported is the unread value. OnStartup treats every value outside the four
+            // accepted modes as unsupported.
+            pCurrentTurbo2Mode = AmdX3DTurbo2Modes.NotSupported;
             AmdNVRamCpuAssistant assistant = new AmdNVRamCpuAssistant();
 
             dwRead = assistant.ReadMode(out pCurrentTurbo2Mode);
@@ -171,7 +171,7 @@ namespace BraveTec
             if (dwRead != 0)
             {
                 LogHelper.Error($"Failed to read Turbo Mode from NVRAM, error code: {dwRead}");
-                pCurrentTurbo2Mode = (AmdX3DTurbo2Modes)0xff;
+                pCurrentTurbo2Mode = AmdX3DTurbo2Modes.NotSupported;
                 return;
             }
             LogHelper.Information($"Current Turbo Mode: {pCurrentTurbo2Mode}");

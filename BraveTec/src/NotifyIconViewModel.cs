@@ -19,7 +19,7 @@ namespace BraveTec;
 /// </summary>
 public class NotifyIconViewModel : INotifyPropertyChanged {
     private AmdNVRamCpuAssistant? m_amdNvRamCpuHelper;
-    private CpuInfo? m_processInfo;
+    private CpuInfo? m_cpuInfo;
 
     /// <summary>
     /// BiosMode is set only in the constructor, so it keeps the startup value even after a later
@@ -323,7 +323,6 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
         if (m_amdNvRamCpuHelper == null) {
             return result;
         }
-        result = 0u;
         result = m_amdNvRamCpuHelper.WriteSwCtrlMode(newMode, bIgnoreNotSetFlag);
         if (result != 0u) {
             LogHelper.Error($"Failed to write Turbo Mode to NVRAM, error code: {result}");
@@ -373,12 +372,12 @@ public class NotifyIconViewModel : INotifyPropertyChanged {
     /// CPU info is loaded once and cached; later calls reuse it.
     /// </summary>
     private bool CheckAmdCpu() {        
-        if (m_processInfo == null) {
+        if (m_cpuInfo == null) {
             LogHelper.Information("Loading CPU information...");
-            m_processInfo = CpuInfoHelper.GetCpuInfo();
-            LogHelper.Information($"CPU Name: {m_processInfo.Name}, {m_processInfo.CoreCount}/{m_processInfo.ThreadCount}");
+            m_cpuInfo = CpuInfoHelper.GetCpuInfo();
+            LogHelper.Information($"CPU Name: {m_cpuInfo.Name}, {m_cpuInfo.CoreCount}/{m_cpuInfo.ThreadCount}");
         }
 
-        return m_processInfo.IsAmdCpu();
+        return m_cpuInfo.IsAmdCpu();
     }
 }
